@@ -1,0 +1,25 @@
+using System;
+using SOLMEREN.Modules.Configuration;
+
+
+namespace SOLMEREN.AutoUpdater.UpdateTriggers
+{
+    class ClubSettingManager : UpdateTrigger
+    {
+
+        public override bool CheckForUpdateWorkflow(out string flowToRun, Action<string> log)
+        {
+            var vers = ClubSettingsConfigManager.Settings.Version;
+            return base.BaseCheckForUpdateWorkflow(out flowToRun, log, vers);
+        }
+
+
+        public override string TriggerName
+        {
+            get
+            {
+                return "CSM";
+            }
+        }
+    }
+}
