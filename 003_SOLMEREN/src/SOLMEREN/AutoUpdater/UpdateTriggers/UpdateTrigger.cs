@@ -48,7 +48,7 @@ namespace SOLMEREN.AutoUpdater.UpdateTriggers
             }
 
             flowToRun = Path.Combine(UpdaterConfigManager.Settings.ScriptPath, response.Script.Url.Split('/').ToArray().Last());
-            HttpDownloader dwnld = new HttpDownloader(UpdaterConfigManager.Settings.Environment == EnvironmentType.Prod ? UpdaterConfigManager.Settings.S3ProdUrlPath : UpdaterConfigManager.Settings.S3DevUrlPath, _logLocation);
+            HttpDownloader dwnld = new HttpDownloader(UpdaterConfigManager.Settings.Environment == EnvironmentType.Production ? UpdaterConfigManager.Settings.S3ProdUrlPath : UpdaterConfigManager.Settings.S3DevUrlPath, _logLocation);
             dwnld.DownloadFile(response.Script.Url.Substring(0, response.Script.Url.LastIndexOf("/")),
                 response.Script.Url.Substring(0, response.Script.Url.LastIndexOf("/")),
                response.Script.Url.Split('/').ToArray().Last(),
