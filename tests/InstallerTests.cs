@@ -33,8 +33,7 @@ namespace Tests
             Assert.Contains(@"\Updater\SOLMEREN.AutoUpdater.Client.exe, Arguments , WorkingDirectory ", task[3]);
             Assert.Equal(new[] { "RunLevel: Highest", "User: SYSTEM", "LogonType: ServiceAccount" }, task.Skip(4));
 
-            var saved = new JavaScriptSerializer().Deserialize<UpdaterSettings>(
-                File.ReadAllText(Path.Combine(Path.GetDirectoryName(typeof(UpdaterSettings).Assembly.Location), "UpdaterSettings.json")));
+            var saved = new JavaScriptSerializer().Deserialize<UpdaterSettings>(SavedSettings.Read());
             Assert.Equal(EnvironmentType.Production, saved.Environment);
             Assert.Equal("2.0.2", saved.Version);
             Assert.True(saved.EnabledSoftware["Updater"]);

@@ -40,4 +40,15 @@ namespace Tests
             return prefix;
         }
     }
+
+    /// <summary>
+    /// The updater's settings file as UpdaterConfigManager.Save last wrote it.
+    /// </summary>
+    internal static class SavedSettings
+    {
+        public static string Read()
+        {
+            return File.ReadAllText(Path.Combine(Path.GetDirectoryName(typeof(SOLMEREN.Modules.Configuration.UpdaterSettings).Assembly.Location), "UpdaterSettings.json"));
+        }
+    }
 }

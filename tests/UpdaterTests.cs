@@ -57,7 +57,7 @@ namespace Tests
             Assert.True(new AutoUpdaterTrigger().IsEnabled());
             Assert.False(Check(new EmvUpdateTrigger()));
             Assert.Contains("Trigger EMV is disabled.", log.ToString());
-            var saved = File.ReadAllText(Path.Combine(Path.GetDirectoryName(typeof(UpdaterSettings).Assembly.Location), "UpdaterSettings.json"));
+            var saved = SavedSettings.Read();
             Assert.Contains("\"Updater\":true", saved);
             Assert.Contains("\"EMV\":false", saved);
         }

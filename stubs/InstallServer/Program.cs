@@ -28,6 +28,7 @@ namespace InstallServer
             listener.Prefixes.Add(prefix);
             listener.Start();
             var credentials = "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(user + ":" + password));
+            var root = Path.GetFullPath(dataFolder);
             var thread = new Thread(() =>
             {
                 while (listener.IsListening)
@@ -35,7 +36,7 @@ namespace InstallServer
                     var context = listener.GetContext();
                     try
                     {
-                        Serve(context, Path.GetFullPath(dataFolder), credentials);
+                        Serve(context, root, credentials);
                     }
                     catch (Exception ex)
                     {
