@@ -55,13 +55,19 @@ namespace Tests
         }
 
         [Fact]
-        public void DownloadFileOfAMissingKeyFailsAfterItsTries()
+        public void AMissingKeyFailsAfterItsTriesAndFailsItsFolder()
         {
             var local = StandIn.NewFolder();
 
             Assert.False(downloader.DownloadFile("Missing", "Missing", "absent.txt", local));
 
             Assert.Contains("Download failed after 3 attempts.", File.ReadAllText(log));
+
+            StandIn.Put("Partly/kept.txt", Encoding.UTF8.GetBytes("kept"));
+            var listing = downloader.Connect();
+            listing.Add(new S3Contents.Contents { Key = "Partly", fileName = "absent.txt" });
+
+            Assert.False(downloader.DownloadDirectoryContents(listing, "Partly", local));
         }
 
         [Fact]

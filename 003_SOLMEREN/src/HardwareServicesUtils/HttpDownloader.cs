@@ -124,23 +124,22 @@ namespace HardwareServicesUtils
             if (S3DirAndFileNames != null
                     && S3DirAndFileNames.Count > 0)
             {
-
+                var allDownloaded = true;
                 S3DirAndFileNames.ForEach(content =>
                 {
                     if (content.Key.ToLower().StartsWith(remoteTargetDirName.ToLower())
                       && content.fileName != null)
                     {
                         var fileName = content.fileName;
-                        DownloadFile(remoteTargetDirName, content.Key, fileName, localTargetDirName);
+                        allDownloaded &= DownloadFile(remoteTargetDirName, content.Key, fileName, localTargetDirName);
                     }
                 });
-
+                return allDownloaded;
             }
             else
             {
                 return false;
             }
-            return true;
         }
 
 
@@ -161,7 +160,7 @@ namespace HardwareServicesUtils
                 else {
                     var content = _client.GetByteArrayAsync(url).GetAwaiter().GetResult();
 
-                    if (content[0] == 0x50 && content[1] == 0x4B
+                    if (content.Length >= 4 && content[0] == 0x50 && content[1] == 0x4B
                         && content[2] == 0x03 && content[3] == 0x04)
                     {
                         isZipFile = true;

@@ -85,25 +85,25 @@ namespace SOLMEREN.AutoUpdater.UpdateTriggers.WebService
                     streamWriter.Close();
                 }
 
-                var httpResponse = (HttpWebResponse)httpWebRequest.GetResponse();
-
-                var stream = httpResponse.GetResponseStream();
-
-                if (stream != null)
+                using (var httpResponse = (HttpWebResponse)httpWebRequest.GetResponse())
                 {
-                    var streamReader = new StreamReader(stream, Encoding.Default);
-                    result = streamReader.ReadToEnd();
-                    streamReader.Close();
-                    stream.Close();
-                }                
+                    var stream = httpResponse.GetResponseStream();
 
-                httpResponse.Close();
+                    if (stream != null)
+                    {
+                        var streamReader = new StreamReader(stream, Encoding.Default);
+                        result = streamReader.ReadToEnd();
+                        streamReader.Close();
+                        stream.Close();
+                    }
+                }
 
                 parsedResult = jsSerializer.Deserialize<T>(result);              
 
             }
             catch (Exception ex)
             {
+                (ex as WebException)?.Response?.Close();
                 if (log != null)
                     log(ex.Message + " encountered while executing InstallServerComm.MakeWebServiceRequest to retrieve " + serviceName + " scripts from installation server. \n");
             }
