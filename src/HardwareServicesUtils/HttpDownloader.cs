@@ -42,8 +42,7 @@ namespace HardwareServicesUtils
             }
 
             try {
-                string src = null;
-                xml = DownloadFileOrDirectory(_host, src);
+                xml = DownloadFileOrDirectory(_host, null);
                 if ((xml = ConvertReturnToXmlString(xml)) != null)
                 {
                     Log("create list of file names");
@@ -54,12 +53,12 @@ namespace HardwareServicesUtils
                     returnObject = (List<Contents>)deserializer.Deserialize(strReader);
                     returnObject.ForEach(content =>
                     {
-                        int i_lastloc = content.Key.LastIndexOf("/");
-                        int i_length = content.Key.Length - 1;
-                        if (i_lastloc > 0 && i_lastloc < i_length)
+                        int lastSlash = content.Key.LastIndexOf("/");
+                        int lastIndex = content.Key.Length - 1;
+                        if (lastSlash > 0 && lastSlash < lastIndex)
                         {
-                            content.fileName = content.Key.Substring(i_lastloc + 1, i_length - i_lastloc);
-                            content.Key = content.Key.Substring(0, i_lastloc);
+                            content.fileName = content.Key.Substring(lastSlash + 1, lastIndex - lastSlash);
+                            content.Key = content.Key.Substring(0, lastSlash);
                         }
                     });
                 }
@@ -130,8 +129,7 @@ namespace HardwareServicesUtils
                     if (content.Key.ToLower().StartsWith(remoteTargetDirName.ToLower())
                       && content.fileName != null)
                     {
-                        var fileName = content.fileName;
-                        allDownloaded &= DownloadFile(remoteTargetDirName, content.Key, fileName, localTargetDirName);
+                        allDownloaded &= DownloadFile(remoteTargetDirName, content.Key, content.fileName, localTargetDirName);
                     }
                 });
                 return allDownloaded;
@@ -143,11 +141,11 @@ namespace HardwareServicesUtils
         }
 
 
-        private string DownloadFileOrDirectory(string url, string localDirectory, string filename = null)
+        private string DownloadFileOrDirectory(string url, string localPath, string filename = null)
         {
             bool isZipFile = false;
             try {
-                if (localDirectory == null)
+                if (localPath == null)
                 {
                    
                     using (var response = _client.GetAsync(new Uri(url)).GetAwaiter().GetResult())
@@ -166,11 +164,11 @@ namespace HardwareServicesUtils
                         isZipFile = true;
                     }
 
-                    if (!Directory.Exists(Path.GetDirectoryName(localDirectory)))
+                    if (!Directory.Exists(Path.GetDirectoryName(localPath)))
                     {
-                        Directory.CreateDirectory(Path.GetDirectoryName(localDirectory));
+                        Directory.CreateDirectory(Path.GetDirectoryName(localPath));
                     }
-                    File.WriteAllBytes(localDirectory, content);
+                    File.WriteAllBytes(localPath, content);
 
                     if (isZipFile)
                     {
@@ -178,7 +176,7 @@ namespace HardwareServicesUtils
                         if (filename != null
                             && filename.Length > 0)
                         {
-                            ExtractFiles(filename, Path.GetDirectoryName(localDirectory));
+                            ExtractFiles(filename, Path.GetDirectoryName(localPath));
                         }
                     }
 
