@@ -47,11 +47,11 @@ namespace SOLMEREN.AutoUpdater.UpdateTriggers
                 return false;
             }
 
-            flowToRun = Path.Combine(UpdaterConfigManager.Settings.ScriptPath, response.Script.Url.Split('/').ToArray().Last());
-            HttpDownloader dwnld = new HttpDownloader(UpdaterConfigManager.Settings.Environment == EnvironmentType.Production ? UpdaterConfigManager.Settings.S3ProdUrlPath : UpdaterConfigManager.Settings.S3DevUrlPath, _logLocation);
-            dwnld.DownloadFile(response.Script.Url.Substring(0, response.Script.Url.LastIndexOf("/")),
+            flowToRun = Path.Combine(UpdaterConfigManager.Settings.ScriptPath, response.Script.Url.Split('/').Last());
+            HttpDownloader downloader = new HttpDownloader(UpdaterConfigManager.Settings.Environment == EnvironmentType.Production ? UpdaterConfigManager.Settings.S3ProdUrlPath : UpdaterConfigManager.Settings.S3DevUrlPath, _logLocation);
+            downloader.DownloadFile(response.Script.Url.Substring(0, response.Script.Url.LastIndexOf("/")),
                 response.Script.Url.Substring(0, response.Script.Url.LastIndexOf("/")),
-               response.Script.Url.Split('/').ToArray().Last(),
+               response.Script.Url.Split('/').Last(),
                UpdaterConfigManager.Settings.ScriptPath);
 
             if (log != null)
