@@ -85,7 +85,7 @@ namespace SOLMEREN.AutoUpdater.UpdateTriggers.WebService
                     streamWriter.Close();
                 }
 
-                using (var httpResponse = (HttpWebResponse)httpWebRequest.GetResponse())
+                using (var httpResponse = httpWebRequest.GetResponse())
                 {
                     var stream = httpResponse.GetResponseStream();
 
