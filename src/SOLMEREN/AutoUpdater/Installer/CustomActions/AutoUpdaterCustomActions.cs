@@ -79,21 +79,19 @@ namespace SOLMEREN.AutoUpdater.Installer.CustomActions
                 task.RegistrationInfo.Description = taskName;
 
                 // Add daily trigger
-                TriggerCollection triggers = task.Triggers;
-                DailyTrigger dt = new DailyTrigger(1);
+                DailyTrigger dailyTrigger = new DailyTrigger(1);
                 // Minute and second are each drawn from 0-58, since Random.Next(59) excludes 59,
                 // so machines spread their first run across the hour after midnight, e.g.
                 // 00:37:12.
-                dt.StartBoundary = new DateTime(today.Year, today.Month, today.Day, 0, rnd.Next(59), rnd.Next(59));
-                dt.DaysInterval = 1;
-                dt.Enabled = true;
-                triggers.Add(dt);
+                dailyTrigger.StartBoundary = new DateTime(today.Year, today.Month, today.Day, 0, rnd.Next(59), rnd.Next(59));
+                dailyTrigger.DaysInterval = 1;
+                dailyTrigger.Enabled = true;
+                task.Triggers.Add(dailyTrigger);
 
                 // Add Boot trigger
-                TriggerCollection bootTrigger = task.Triggers;
-                BootTrigger t = new BootTrigger();
-                t.Enabled = true;
-                bootTrigger.Add(t);
+                BootTrigger bootTrigger = new BootTrigger();
+                bootTrigger.Enabled = true;
+                task.Triggers.Add(bootTrigger);
 
                 // Setup task action
                 task.Actions.Add(new ExecAction(@"C:\Program Files\SOLMEREN Financial\Updater\SOLMEREN.AutoUpdater.Client.exe", null, @"C:\Program Files\SOLMEREN Financial\Updater"));
