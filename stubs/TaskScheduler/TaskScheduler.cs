@@ -116,7 +116,7 @@ namespace Microsoft.Win32.TaskScheduler
     public class TaskDefinition
     {
         public RegistrationInfo RegistrationInfo { get; } = new RegistrationInfo();
-        public TriggerCollection Triggers { get; } = new TriggerCollection();
+        public List<Trigger> Triggers { get; } = new List<Trigger>();
         public List<ExecAction> Actions { get; } = new List<ExecAction>();
         public TaskPrincipal Principal { get; } = new TaskPrincipal();
     }
@@ -129,10 +129,6 @@ namespace Microsoft.Win32.TaskScheduler
     public class TaskPrincipal
     {
         public TaskRunLevel RunLevel { get; set; }
-    }
-
-    public class TriggerCollection : List<Trigger>
-    {
     }
 
     public abstract class Trigger
